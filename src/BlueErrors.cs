@@ -13,6 +13,12 @@ namespace BlueShell
         private static readonly LocLanguage ll = BlueShellGlobal.Ll;
 
         /// <summary>
+        /// The success code of the device commands (BB_OK) and of the web commands (ERROR_SUCCESS).
+        /// </summary>
+        internal const int BB_OK = 0;
+        internal const int ERROR_SUCCESS = 0;
+
+        /// <summary>
         /// This global extra argument is read by several message formats. Whoever sets the code
         /// must set it first, and it keeps its old value until it is overwritten.
         /// </summary>

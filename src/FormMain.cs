@@ -215,7 +215,7 @@ namespace BlueShell
                 // clamped to -30 first, so the exponent never goes above 70 / 12.
                 double f = Math.Pow(2, (MAXLINES + rssi) / 12.0) * 100.0;
                 if (f > 8000.0) f = 8000.0;
-                NormeVik.TormeZo((int)f, 4000, 8000); // Higher beep at stronger signal.
+                NormeVik.PlayJoBeep((int)f, 4000, 8000); // Higher beep at stronger signal.
             }
         }
 
@@ -227,7 +227,7 @@ namespace BlueShell
                 s += string.Format(", " + ll["Next Measure in {0} sec"], nextmeas);
             AsyncMemoWriteLine(s);
 
-            NormeVik.TormeZo(100, 1500, 8000);
+            NormeVik.PlayJoBeep(100, 1500, 8000);
         }
 
         /// <summary>

@@ -286,7 +286,6 @@ partial class FormSetup
 		// 
 		// folderBrowserDialog
 		// 
-		folderBrowserDialog.UseDescriptionForTitle = true;
 		// 
 		// buttonCancel
 		// 

@@ -205,7 +205,6 @@ public partial class FormSetup : Form
 
 	private void ButtonBrowseDataPath_Click(object sender, EventArgs e)
 	{
-		folderBrowserDialog.InitialDirectory = textBoxDataPath.Text;
 		folderBrowserDialog.SelectedPath = textBoxDataPath.Text;
 		if (folderBrowserDialog.ShowDialog() == DialogResult.OK)
 		{
