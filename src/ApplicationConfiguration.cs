@@ -25,7 +25,7 @@ internal static class ApplicationConfiguration
         public static void SetDefaultFont(Font font)
         {
             Assembly wf = typeof(Control).Assembly;
-            object? theme = wf.GetType("System.Windows.Forms.ThemeEngine")?.GetProperty("Current", BindingFlags.Static | BindingFlags.NonPublic)?.GetValue(null);
+            object? theme = wf.GetType("System.Windows.Forms.ThemeEngine")?.GetProperty("Current", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(null);
             if (theme != null)
                 wf.GetType("System.Windows.Forms.Theme")!.GetField("default_font", BindingFlags.Instance | BindingFlags.NonPublic)!.SetValue(theme, font);
             else

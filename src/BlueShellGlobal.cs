@@ -72,6 +72,7 @@ namespace BlueShell {
 
       if (!BlueGlobals.ContainsKey("Font")) BlueGlobals.Add("Font", "(Default)");
       if (!BlueGlobals.ContainsKey("Activation")) BlueGlobals.Add("Activation", "");
+      if (!BlueGlobals.ContainsKey("WebWorker")) BlueGlobals.Add("WebWorker", WEBWORKER);
 
       // Created after the defaults above, so the language setting is in place when it is built.
       Ll = new LocLanguage();

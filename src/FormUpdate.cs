@@ -8,7 +8,7 @@ namespace BlueShell {
 	public FormUpdate() {
             InitializeComponent();
             Text = ll["Update Check"];
-            labelInfo.Text = ll["Info: New Version available"] + ":\r\n'" + BlueShellGlobal.ACT_VERSION + "'\r\n" + ll["Homepage"] + ": https://vendor.example/x3/blueshell";
+            labelInfo.Text = ll["Info: New Version available"] + ":\r\n'" + BlueShellGlobal.ACT_VERSION + "'\r\n" + ll["Homepage"] + ": " + BlueShellGlobal.HOMEPAGE;
             buttonClose.Text = ll["Skip this Version"];
             buttonVisit.Text = ll["Exit and goto Download"];
 
@@ -18,7 +18,7 @@ namespace BlueShell {
             Close();
         }
         private void ButtonVisit_Click(object sender, EventArgs e) {
-            string myurl = "https://vendor.example/x3/blueshell/install.php";
+            string myurl = BlueShellGlobal.INSTALL;
             try {
                 // UseShellExecute must be true so the URL opens in the default browser; with the
                 // .NET 8 default of false, Process.Start treats it as an executable and throws.

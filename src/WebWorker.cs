@@ -82,7 +82,7 @@ namespace BlueShell
 
         internal static async Task<BlueShellWebRequestReply> WebCommunicate(BlueShellWebRequestReply req)
         {
-            const string uri = "https://blueworker.example/x3/blueshell/blueworker.php";
+            string uri = BlueShellGlobal.BlueGlobals["WebWorker"];
             HttpResponseMessage response = await webClient.PostAsync(uri, JsonContent.Create(req));
             _ = response.EnsureSuccessStatusCode();
 

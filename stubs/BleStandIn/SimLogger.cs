@@ -21,7 +21,7 @@ internal sealed class SimLogger
     private const byte CMD = 0x10, BINBLK_IN = 0x11, INFO = 0x20, REPLY_END = 0x21, BINBLK_OUT = 0x22, REPLY = 0x23;
     private const string SETTINGS = "device.ini", MESSAGES = "messages.txt", MEMORY = "memory.bin";
     private const string DATA = "data.edt", DATA_OLD = "data.edt.old";
-    private static readonly ConcurrentDictionary<ulong, SimLogger> loggers = new();
+    private static readonly ConcurrentDictionary<string, SimLogger> loggers = new();   // by folder
 
     internal readonly ulong Address;
     private readonly string dir;
@@ -51,7 +51,7 @@ internal sealed class SimLogger
         foreach (string d in Directory.GetDirectories(root).OrderBy(d => d))
         {
             if (ulong.TryParse(Path.GetFileName(d), System.Globalization.NumberStyles.HexNumber, null, out ulong adr) && File.Exists(Path.Combine(d, SETTINGS)))
-                yield return loggers.GetOrAdd(adr, a => new SimLogger(a, d));
+                yield return loggers.GetOrAdd(d, _ => new SimLogger(adr, d));
         }
     }
 
