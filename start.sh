@@ -15,6 +15,7 @@ web=$!
 trap 'kill $web' EXIT
 grep -qs "^WebWorker" blueshell.ini || printf 'WebWorker\thttp://127.0.0.1:%s/blueworker.php\n' "$port" >> blueshell.ini
 export MONO_IOMAP=all
+[ -e /proc/asound/cards ] || export ALSA_CONFIG_PATH="$here/stubs/alsa-null.conf"
 if [ -n "${DISPLAY:-}" ]; then
   mono "$here/src/bin/Debug/net48/BlueShell.exe"
 else

@@ -7,6 +7,7 @@ if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null || ! command
   apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y mono-complete xvfb openbox
 fi
 dotnet build tests/BlueShell.Tests.csproj -nologo -v q
+[ -e /proc/asound/cards ] || export ALSA_CONFIG_PATH="$PWD/stubs/alsa-null.conf"
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: *//')
 rc=0
 TZ=Europe/Berlin MONO_IOMAP=all xvfb-run -a -s "-screen 0 1280x1024x24" \

@@ -70,6 +70,7 @@ namespace BlueShell
             // Rewind the stream so the player reads from the RIFF header.
             ms.Seek(0, System.IO.SeekOrigin.Begin);
             System.Media.SoundPlayer snd = new System.Media.SoundPlayer(ms);
+            snd.Load(); // read the stream now, it is closed below while the sound plays
             snd.Play();
             bwr.Close();
             ms.Close();

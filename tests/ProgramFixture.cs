@@ -18,6 +18,7 @@ public sealed class ProgramFixture : IDisposable
     internal static readonly string Root = Path.Combine(Path.GetTempPath(), "blueshell-tests-" + Guid.NewGuid().ToString("N"));
     internal static readonly string Samples = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/loggers"));
     internal static string WebUrl = "";
+    internal static string StartHistory = "";
     private readonly HttpListener web;
     private readonly Thread ui;
 
@@ -37,6 +38,7 @@ public sealed class ProgramFixture : IDisposable
         ui.SetApartmentState(ApartmentState.STA);
         ui.Start();
         Ui.WaitFor(() => BlueShellGlobal.MainForm is { IsHandleCreated: true } && Ui.Get(() => BlueShellGlobal.MainForm.Visible));
+        StartHistory = Ui.History();
         Ui.Do(Ui.StartAnswering);
     }
 
@@ -111,6 +113,8 @@ internal static class Ui
     internal static void Click(string button) => Do(() => Find<Button>(Main, button).PerformClick());
 
     internal static string History() => Get(() => Find<RichTextBox>(Main, "richTextBoxMemo").Text);
+
+    internal static string LastLine() => History().TrimEnd().Split('\n').Last().Trim('\r');
 
     internal static string L(string key) => BlueShellGlobal.Ll[key];
 

@@ -12,7 +12,7 @@ public class StartTests
         Assert.Equal("BLE-Scan Aus/Ein", Ui.Get(() => Ui.Find<Button>(Ui.Main, "buttonBleJob").Text));
         Assert.Equal("DejaVu Serif", Ui.Get(() => Ui.Main.Font.Name));
         Assert.Equal(11f, Ui.Get(() => Ui.Main.Font.Size));
-        Assert.Contains("*** BlueShell Version 0.9.z0403 ***", Ui.History());
+        Assert.StartsWith("*** BlueShell Version 0.9.z0403 ***", ProgramFixture.StartHistory);
         Assert.Equal(ConnectionStatus.Scanning, Ui.Get(() => Ui.Main.constat));
     }
 }

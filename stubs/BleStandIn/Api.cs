@@ -65,8 +65,8 @@ namespace Windows.Devices.Bluetooth.Advertisement
     /// <summary>Sends one advertisement a second for every simulated logger that is not connected.</summary>
     public sealed class BluetoothLEAdvertisementWatcher
     {
-        private Thread? thread;
-        private volatile bool running;
+        private volatile int generation;   // a Stop ends the thread of the Start before
+        private bool running;
         public event TypedEventHandler<BluetoothLEAdvertisementWatcher, BluetoothLEAdvertisementReceivedEventArgs>? Received;
         public BluetoothLEScanningMode ScanningMode { get; set; }
 
@@ -74,13 +74,14 @@ namespace Windows.Devices.Bluetooth.Advertisement
         {
             if (running) throw new InvalidOperationException("Watcher already started");
             running = true;
-            thread = new Thread(() =>
+            int gen = ++generation;
+            new Thread(() =>
             {
-                while (running)
+                while (gen == generation)
                 {
                     foreach (SimLogger logger in SimLogger.All())
                     {
-                        if (!running || logger.Connected) continue;
+                        if (gen != generation || logger.Connected) continue;
                         var args = new BluetoothLEAdvertisementReceivedEventArgs
                         {
                             BluetoothAddress = logger.Address,
@@ -92,14 +93,14 @@ namespace Windows.Devices.Bluetooth.Advertisement
                     }
                     Thread.Sleep(1000);
                 }
-            }) { IsBackground = true };
-            thread.Start();
+            }) { IsBackground = true }.Start();
         }
 
         public void Stop()
         {
             if (!running) throw new InvalidOperationException("Watcher not started");
             running = false;
+            generation++;
         }
     }
 }

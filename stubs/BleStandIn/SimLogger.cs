@@ -270,7 +270,8 @@ internal sealed class SimLogger
             foreach (string f in files)
             {
                 byte[] bytes = File.ReadAllBytes(Path.Combine(dir, f));
-                Line("~\"" + f + "\" L:" + bytes.Length + " CR:" + Crc32(bytes).ToString("X8") + " T:" + Stamp(s, "Date:" + f) + (f == DATA ? " UC" : ""));
+                // data.edt is unclosed (the logger writes to it): it has no CRC yet
+                Line("~\"" + f + "\" L:" + bytes.Length + (f == DATA ? "" : " CR:" + Crc32(bytes).ToString("X8")) + " T:" + Stamp(s, "Date:" + f) + (f == DATA ? " UC" : ""));
             }
         }
         else if (cmd == "V")
