@@ -32,6 +32,13 @@ public class BleTests : IDisposable
             box.Text = cmd;
             Ui.Call(term, "TextBoxCommand_KeyPress", box, new KeyPressEventArgs('\r'));
         });
+        return TerminalText();
+    }
+
+    /// <summary>The terminal text once the workers are done.</summary>
+    internal static string TerminalText()
+    {
+        FormBleTerminal term = BlueShellGlobal.BleTerminal;
         Ui.WaitFor(() => Blue.BlueWorkerGetBusyOrTimeleft(false) == 0 && BlueShellGlobal.WebWeb.WebWorkerGetBusyOrTimeleft() == 0, 30000);
         return Ui.Get(() =>
         {
@@ -114,7 +121,7 @@ public class BleTests : IDisposable
         Ui.Connect(NODISK);
         Assert.Equal(ConnectionStatus.FullConnected, Ui.Get(() => Ui.Main.constat));
         Assert.Contains(Ui.L("Device is an 'Open-SDI12-Blue' Sensor"), Ui.History());
-        Assert.Contains("Info: Device has no (valid) Disk", Terminal(""));
+        Assert.Contains("Info: Device has no (valid) Disk", TerminalText());
         Assert.False(Ui.Get(() => Ui.Find<Button>(Ui.Main, "buttonLoadToDisk").Enabled));
         Assert.False(Ui.Get(() => Ui.Find<Button>(Ui.Main, "buttonParameters").Enabled));
 
@@ -266,7 +273,7 @@ public class BleTests : IDisposable
         Assert.Equal(0, Ui.Worker(".upload"));
         File.AppendAllText(Loggers.File(LTX1, "data.edt"), string.Concat(Enumerable.Repeat("!+600 0:21.10 1:46.0\n", 50)));
         Assert.Equal(0, Ui.Worker(".upload 1"));
-        Assert.Contains("Shift 'data.edt'->'data.edt.old'", Terminal(""));
+        Assert.Contains("Shift 'data.edt'->'data.edt.old'", TerminalText());
         Assert.False(File.Exists(Cache("data.edt")));
         Assert.Equal(File.ReadAllBytes(Loggers.File(LTX1, "data.edt.old")), File.ReadAllBytes(Cache("data.edt.old")));
         Assert.Contains("\"Fname\":\"data.edt.old\"", File.ReadAllText(Cache(".meta/data.edt.old.meta")));
