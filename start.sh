@@ -16,9 +16,12 @@ trap 'kill $web' EXIT
 grep -qs "^WebWorker" blueshell.ini || printf 'WebWorker\thttp://127.0.0.1:%s/blueworker.php\n' "$port" >> blueshell.ini
 export MONO_IOMAP=all
 [ -e /proc/asound/cards ] || export ALSA_CONFIG_PATH="$here/stubs/alsa-null.conf"
+exe="$here/src/bin/Debug/net48/BlueShell.exe"
+# A restart from Setup is a new process: wait for it too.
+run="mono '$exe'; while pgrep -f '^[^ ]*mono $exe' >/dev/null; do sleep 1; done"
 if [ -n "${DISPLAY:-}" ]; then
-  mono "$here/src/bin/Debug/net48/BlueShell.exe"
+  bash -c "$run"
 else
   # openbox: a window manager, so that the main window gets activated (update check at first activation)
-  xvfb-run -a -s "-screen 0 1280x1024x24" bash -c '(openbox >/dev/null 2>&1 &); mono "$0"' "$here/src/bin/Debug/net48/BlueShell.exe"
+  xvfb-run -a -s "-screen 0 1280x1024x24" bash -c "(openbox >/dev/null 2>&1 &); $run"
 fi

@@ -303,7 +303,7 @@ public class FormParameter : Form
         MaximizeBox = false;
         MinimizeBox = false;
         Name = "FormParameter";
-        StartPosition = FormStartPosition.CenterParent;
+        StartPosition = FormStartPosition.CenterScreen;
         ResumeLayout(false);
     }
 }

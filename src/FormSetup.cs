@@ -197,8 +197,13 @@ public partial class FormSetup : Form
 			NormeVik.PlayExclamation();
 			MessageBox.Show("Setup:\r\n" + text + "OK to Restart Software", "BlueShell - Setup", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 			BlueShellGlobal.doWriteInifile = true;
-			BlueShellGlobal.MainForm.Close();
-			Application.Restart();
+			// The main form is disabled while this dialog is open (and then ignores Close under Mono):
+			// it is closed, and the program restarted, once the dialog is gone.
+			BlueShellGlobal.MainForm.BeginInvoke(() =>
+			{
+				BlueShellGlobal.MainForm.Close();
+				Application.Restart();
+			});
 		}
 		Close();
 	}

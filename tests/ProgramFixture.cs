@@ -47,6 +47,8 @@ public sealed class ProgramFixture : IDisposable
         Ui.Do(() => BlueShellGlobal.MainForm.Close());
         ui.Join(10000);
         web.Stop();
+        Directory.SetCurrentDirectory(Path.GetTempPath());
+        Directory.Delete(Root, true);
     }
 }
 
