@@ -427,6 +427,7 @@ namespace BlueShell
             switch (constat)
             {
                 case ConnectionStatus.Nothing:
+                    buttonBleJob.Enabled = true; // disabled from WaitForConnect on
                     buttonBleJob.Text = ll["BLE &Scan On/Off"];
                     toolTip.SetToolTip(buttonBleJob, buttonBleJob.Text);
                     buttonConnectDisconnect.Text = ll["&Connect"];

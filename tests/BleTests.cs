@@ -93,6 +93,7 @@ public class BleTests : IDisposable
         Ui.Click("buttonConnectDisconnect");
         Assert.Equal(Ui.L("Disconnected"), Ui.LastLine());
         Ui.WaitFor(() => Ui.Get(() => Ui.Main.constat) == ConnectionStatus.Scanning);
+        Assert.True(Ui.Get(() => Ui.Find<Button>(Ui.Main, "buttonBleJob").Enabled));
     }
 
     [Fact]
@@ -230,6 +231,7 @@ public class BleTests : IDisposable
     public void LoggerMessagesReachHistory()
     {
         Ui.Connect(LTX1);
+        Ui.Do(() => Ui.Find<CheckBox>(Ui.Main, "checkBoxRssiPing").Checked = true);   // RSSI updates beep
         File.WriteAllLines(Loggers.File(LTX1, "messages.txt"), ["~M3 60", "~Z1 10", "~!Battery changed", "~X", "R:-44"]);
         string motion = string.Format(Ui.L("Device Motion (Count:{0})"), 3) + ", " + string.Format(Ui.L("Next Measure in {0} sec"), 60);
         Ui.WaitFor(() => Ui.History().Contains(Ui.L("Disconnect soon")) && Ui.Get(() => Ui.Main.currentRssi) == -44);
@@ -241,6 +243,7 @@ public class BleTests : IDisposable
         File.WriteAllLines(Loggers.File(LTX1, "messages.txt"), ["DROP"]);
         Ui.WaitFor(() => Ui.History().Contains(Ui.L("Disconnected (Auto)")));
         Ui.WaitFor(() => Ui.Get(() => Ui.Main.constat) == ConnectionStatus.Scanning);
+        Ui.Do(() => Ui.Find<CheckBox>(Ui.Main, "checkBoxRssiPing").Checked = false);
     }
 
     [Fact]
