@@ -36,6 +36,7 @@ public sealed class ProgramFixture : IDisposable
         Loggers.Fresh();
         ui = new Thread(() => typeof(FormMain).Assembly.EntryPoint!.Invoke(null, null));
         ui.SetApartmentState(ApartmentState.STA);
+        ui.IsBackground = true;
         ui.Start();
         Ui.WaitFor(() => BlueShellGlobal.MainForm is { IsHandleCreated: true } && Ui.Get(() => BlueShellGlobal.MainForm.Visible));
         StartHistory = Ui.History();
@@ -93,8 +94,15 @@ internal static class Ui
     private static readonly ConcurrentQueue<(Func<Form, bool> match, Action<Form> act)> answers = new();
     private static readonly HashSet<Form> answered = new();
 
-    internal static void Do(Action a) => Main.Invoke(a);
-    internal static T Get<T>(Func<T> f) => (T)Main.Invoke(f);
+    internal static void Do(Action a) => Get<object?>(() => { a(); return null; });
+
+    /// <summary>Runs f on the UI thread; a dialog nobody answers fails the test instead of hanging the run.</summary>
+    internal static T Get<T>(Func<T> f)
+    {
+        IAsyncResult r = Main.BeginInvoke(f);
+        if (!r.AsyncWaitHandle.WaitOne(120000)) throw new TimeoutException("UI thread");
+        return (T)Main.EndInvoke(r);
+    }
 
     internal static void WaitFor(Func<bool> cond, int ms = 20000)
     {
