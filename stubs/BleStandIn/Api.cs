@@ -47,7 +47,7 @@ namespace Windows.Storage.Streams
 
 namespace Windows.Devices.Bluetooth.Advertisement
 {
-    public enum BluetoothLEScanningMode { Passive, Active }
+    public enum BluetoothLEScanningMode { Active = 1 }
 
     public sealed class BluetoothLEAdvertisement
     {
@@ -157,12 +157,12 @@ namespace Windows.Devices.Bluetooth
 
 namespace Windows.Devices.Bluetooth.GenericAttributeProfile
 {
-    public enum GattCommunicationStatus { Success, Unreachable, ProtocolError, AccessDenied }
+    public enum GattCommunicationStatus { Success, Unreachable }
 
     [Flags]
-    public enum GattCharacteristicProperties { None = 0, Write = 8, Notify = 16 }
+    public enum GattCharacteristicProperties { Write = 8, Notify = 16 }
 
-    public enum GattClientCharacteristicConfigurationDescriptorValue { None, Notify }
+    public enum GattClientCharacteristicConfigurationDescriptorValue { Notify = 1 }
 
     public sealed class GattDeviceServicesResult(GattCommunicationStatus status, IReadOnlyList<GattDeviceService> services)
     {
@@ -209,7 +209,7 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
 
         public Task<GattCommunicationStatus> WriteClientCharacteristicConfigurationDescriptorAsync(GattClientCharacteristicConfigurationDescriptorValue value)
         {
-            if (value == GattClientCharacteristicConfigurationDescriptorValue.Notify) logger.Notifier = this;
+            logger.Notifier = this;
             return Task.FromResult(GattCommunicationStatus.Success);
         }
 
