@@ -184,7 +184,9 @@ internal sealed class SimLogger
     private void Command(string cmd)
     {
         var s = ReadSettings();
-        string pin = s.TryGetValue("PIN", out string? p) ? p : "";
+        string Setting(string key) => s.TryGetValue(key, out string? v) ? v : "";
+        int IntSetting(string key, int preset) => int.TryParse(Setting(key), out int v) ? v : preset;
+        string pin = Setting("PIN");
         bool disk = IntSetting("DiskSize", 0) > 0;
         int code = 0;
 
