@@ -43,9 +43,8 @@ namespace BlueShell
             if (!int.TryParse(edlist[2], out int maxchan))
                 return -2;
 
-            // This scan keeps the last line that starts with '@' and parses as an int. If a later
-            // "@" line does not parse, lastchan is overwritten but x is not, so the two can point
-            // at different lines.
+            // This scan keeps the last line that starts with '@' and parses as an int. A later "@"
+            // line that does not parse changes neither lastchan nor x.
             int x = -1;
             int lastchan = -1;
             for (int i = 0; i < edlist.Count; i++)
@@ -54,8 +53,11 @@ namespace BlueShell
                 {
                     if (edlist[i][0] == '@')
                     {
-                        if (int.TryParse(edlist[i].Substring(1, edlist[i].Length - 1), out lastchan))
+                        if (int.TryParse(edlist[i].Substring(1, edlist[i].Length - 1), out int chan))
+                        {
+                            lastchan = chan;
                             x = i;
+                        }
                     }
                 }
             }
@@ -280,9 +282,8 @@ namespace BlueShell
                     // failed.
                     BlueErrors.errarg = lastchan.ToString();
 
-                    // This needs at least 13 lines from the marker, but +13 (Extra) is read below.
-                    // A list one line short falls into the catch as 699.
-                    if (iparam.Count - indeg < 13)                   // indeg + 0 4 8 12
+                    // This needs the 14 lines from the marker up to +13 (Extra).
+                    if (iparam.Count - indeg < anzKanLines)          // indeg + 0 4 8 12
                         return 601;
 
                     if (Nverify_int(iparam[indeg + 1], 0, 255))       // ACTION

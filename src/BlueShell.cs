@@ -56,6 +56,7 @@ namespace BlueShell
                 _ = MessageBox.Show(txt, "BlueShell - Fatal Exception (Exit)", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 // Logged after the box is closed, so the log line waits on the user.
                 BlueShellGlobal.SessionLogLine(">> " + txt);
+                BlueShellGlobal.logStreamWrite?.Close();
             }
         }// Main()
     }// BlueShell class

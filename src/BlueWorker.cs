@@ -510,7 +510,7 @@ namespace BlueShell
                     }
                 }
 
-                if ((replystr[0] == '~') && replystr.Length >= 2)
+                if (replystr.Length >= 2 && (replystr[0] == '~'))
                 {
                     string[] words = replystr[1..].Split(' ');
                     switch (replystr[1])
@@ -1279,9 +1279,9 @@ namespace BlueShell
                 if (res3 == BlueErrors.BB_OK)
                 {
                     res3 = await WorkerNusExecuteCmd("Y");
-                    if (res2 == BlueErrors.BB_OK)
+                    if (res3 == BlueErrors.BB_OK)
                     {
-                        res2 = blxTemp.bleEndResultCode;
+                        res3 = blxTemp.bleEndResultCode;
                     }
                 }
 
@@ -1960,6 +1960,7 @@ namespace BlueShell
                     fx.CrcFlag = false;
                     string nbase = xIdFile.Fname;
                     int ix = nbase.LastIndexOf('.');
+                    if (ix < 0) ix = nbase.Length; // no extension: the numbers go at the end
                     fx.Fname = nbase[..ix] + "_" + pos0.ToString() + "_" + fglen.ToString() + nbase[ix..]; // Use hint filename '.' extension for renaming logged data
                     BleTerminal("Write (as partial) File '" + fx.Fname + "'");
                 } else
@@ -2055,6 +2056,7 @@ namespace BlueShell
                 }
             }
             NusCmdActive = false;
+            nusDeviceService?.Dispose();
             nusDeviceService = null;
             nusWriteCharacteristic = null;
             if (nusNotifyCharacteristic != null)
@@ -2066,6 +2068,7 @@ namespace BlueShell
             if (bluetoothLeDevice != null)
             {
                 bluetoothLeDevice.ConnectionStatusChanged -= BluetoothLeDevice_ConnectionStatusChanged;
+                bluetoothLeDevice.Dispose();
             }
             bluetoothLeDevice = await BluetoothLEDevice.FromBluetoothAddressAsync(currentBleAdr);
 

@@ -101,7 +101,7 @@ namespace BlueShell {
           TerminalWriteLine("Debuglevel: " + m);
           if (e is not null) e.Handled = true;
           textBoxCommand.Text = "";
-        } else if (s.StartsWith("!")) {
+        } else if (s.StartsWith("!") || (s == "*" && lastcmd.StartsWith("!"))) {
           int sb = BlueShellGlobal.WebWeb.WebWorkerGetBusyOrTimeleft();
           // When busy, the text stays in the box for a retry and the key is not marked handled.
           if (sb != 0) {
@@ -266,7 +266,7 @@ namespace BlueShell {
       // openFileDialogPut
       // 
       openFileDialogPut.Filter = "Firmware|*.sec|AllFiles|*.*";
-      openFileDialogPut.Multiselect = true;
+      openFileDialogPut.Multiselect = false;
       // 
       // buttonPut
       // 

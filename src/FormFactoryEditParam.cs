@@ -177,11 +177,9 @@ public class FormFactoryEditParam : Form
 		}
 		CheckFactoryEditChanges();
 		// For example, maxchan 4 with channels 0..3 gives num 3, which is at least 3, so the
-		// button is disabled. While maxchan is still -1, this test is always true.
-		if (ptype == BlueBlx.ParamType.Iparam && num >= maxchan - 1)
-		{
-			buttonAddChannel.Enabled = false;
-		}
+		// button is disabled. While maxchan is still -1, this test is always true. A rebuild
+		// with fewer channels enables it again.
+		buttonAddChannel.Enabled = !(ptype == BlueBlx.ParamType.Iparam && num >= maxchan - 1);
 		panelEditParam.ResumeLayout();
 		panelEditParam.Visible = true;
 		Cursor = Cursors.Default;
@@ -237,7 +235,10 @@ public class FormFactoryEditParam : Form
 
 	internal void ResetEditList()
 	{
-		panelEditParam.Controls.Clear();
+		while (panelEditParam.Controls.Count > 0)
+		{
+			panelEditParam.Controls[0].Dispose();
+		}
 		yPos = 0;
 		yAbsIndex = 0;
 		yRelIndex = 0;
@@ -320,6 +321,12 @@ public class FormFactoryEditParam : Form
 			result = 1;
 			textBoxAnzChannels.Text = "1";
 		}
+		// The values typed since the last rebuild are taken over first.
+		locEditdata.Clear();
+		foreach (TextBox textBox in textBoxList)
+		{
+			locEditdata.Add(textBox.Text);
+		}
 		BlueBlx.AddChannels(ref locEditdata, result);
 		BuildEditList();
 	}
@@ -366,7 +373,17 @@ public class FormFactoryEditParam : Form
 		{
 			return;
 		}
-		string[] array = File.ReadAllLines(openFileDialogParam.FileName);
+		string[] array;
+		try
+		{
+			array = File.ReadAllLines(openFileDialogParam.FileName);
+		}
+		catch (Exception ex)
+		{
+			NormeVik.PlayExclamation();
+			MessageBox.Show("File Read Error:\r\n" + ex.Message, "BlueShell - Error");
+			return;
+		}
 		List<string> list = new List<string>();
 		string[] array2 = array;
 		foreach (string item in array2)

@@ -303,7 +303,7 @@ namespace BlueShell
         private void PaintRssiBox(Graphics context, int x, int y, int rssi, bool usecolors)
         {
             // Silie bar to show RSSI (Received Signal Strength Indicator)
-            SolidBrush bb = new(Color.Silver);
+            using SolidBrush bb = new(Color.Silver);
             context.FillRectangle(bb, x, y, 16, rss_h);
             // Maps RSSI in dBm to a bar width; the int cast truncates toward zero. Examples: -107
             // dBm gives -1 and nothing is drawn over the silver box, -100 gives 1, -90 gives 4,
@@ -324,7 +324,7 @@ namespace BlueShell
 
                 if (!usecolors)
                     ccolor = Color.DarkGray;
-                SolidBrush gb = new(ccolor);
+                using SolidBrush gb = new(ccolor);
                 // Fill width is ess + 1, so 1..16 px in the 16 px box. The clamp to 15 sits only
                 // in the green branch, which is the only branch that can exceed it.
                 context.FillRectangle(gb, x, y, ess + 1, rss_h);
@@ -840,8 +840,8 @@ namespace BlueShell
         {
             TimeSpan offsetTimeSpan = TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow);
             if (offsetTimeSpan.Minutes == 0)
-                return string.Format(ll["UTC"] + "{0:+00}", offsetTimeSpan.Hours);
-            return string.Format(ll["UTC"] + "{0:+00}:{1:00}", offsetTimeSpan.Hours, offsetTimeSpan.Minutes);
+                return string.Format(ll["UTC"] + "{0:+00;-00}", offsetTimeSpan.Hours);
+            return string.Format(ll["UTC"] + "{0:+00;-00}:{1:00}", offsetTimeSpan.Hours, Math.Abs(offsetTimeSpan.Minutes));
         }
 
         private void ShowDeviceTime(bool showDeviceTime = true, bool showRunTime = true, bool showNextMeasure = true)

@@ -15,8 +15,9 @@ namespace BlueShell
     {
         /// <summary>
         /// Null means no translation is selected, and the indexer then returns every input
-        /// unchanged. ReadTranstab sets this to one of the language arrays. Only the array
-        /// reference is stored, so a change to an element here also changes the table it points to.
+        /// unchanged. ReadTranstab sets this to one of the language arrays, or to null for English.
+        /// Only the array reference is stored, so a change to an element here also changes the
+        /// table it points to.
         /// </summary>
         internal string[] currentlang = null;
 
@@ -2170,7 +2171,7 @@ namespace BlueShell
                 int SearchIndex = System.Array.IndexOf(llsrc, input);
                 if (SearchIndex < 0)                       // Not found (incorrect string)
                     return input;
-                // Before ReadTranstab runs, or while English is in effect with nothing selected,
+                // Before ReadTranstab runs, or while English is in effect,
                 // keys pass through unchanged.
                 if (currentlang == null)
                     return input;                          // No item
@@ -2212,9 +2213,10 @@ namespace BlueShell
                 default:
                     System.Windows.Forms.MessageBox.Show("Language '" + lang + "': Not found", "BlueShell - Error");
                     break;
-                // English needs no table, because the keys themselves are English. This branch
-                // does not set currentlang, so a table selected earlier is not cleared.
+                // English needs no table, because the keys themselves are English. A table
+                // selected earlier is cleared.
                 case "English":
+                    currentlang = null;
                     break;
             }
         }

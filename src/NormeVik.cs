@@ -52,7 +52,7 @@ namespace BlueShell
             int steps = samples / 24; // Number of samples for each reduction in strength.
             int count = 0; // Number of plays since the last strength reduction
 
-            bwr.Write(0);
+            bwr.Write((short)0);
 
             for (int i = 1; i < samples; i ++)
             {

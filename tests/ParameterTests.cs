@@ -47,6 +47,27 @@ public class ParameterTests : IDisposable
     }
 
     [Fact]
+    public void DirectEditKeepsTypedValuesWhenChannelsAreAdded()
+    {
+        (string name, int lines) edit = ("", 0);
+        Ui.Answer<FormParameter>(f =>
+        {
+            Ui.Call(f, "ButtonDirectParam_Click", null, EventArgs.Empty);   // Service Mode button
+            Ok(f);
+        });
+        Ui.Answer<FormFactoryEditParam>(e =>
+        {
+            e.textBoxList[5].Text = "Tank 4";
+            Ui.Find<Button>(e, "buttonAddChannel").PerformClick();
+            edit = (e.textBoxList[5].Text, e.textBoxList.Count);
+            Ui.Find<Button>(e, "buttonOK").PerformClick();
+        });
+        Ui.Click("buttonParameters");
+        Assert.Equal(("Tank 4", 47 + 14), edit);
+        Assert.Equal("Tank 4", LoggerIparam()[5]);   // the added channel without action is dropped
+    }
+
+    [Fact]
     public void InvalidValueKeepsDialogAndWritesNothing()
     {
         string[] before = LoggerIparam();

@@ -28,6 +28,11 @@ public class StartTests
         ll.ReadTranstab();
         Assert.Equal("Gerät gelöscht", ll["Device cleared"]);
         Assert.Equal("Not a key", ll["Not a key"]);
+        // Back to English (Setup): the German table is dropped
+        BlueShellGlobal.BlueGlobals["Language"] = "English";
+        ll.ReadTranstab();
+        BlueShellGlobal.BlueGlobals["Language"] = "German";
+        Assert.Equal("Device cleared", ll["Device cleared"]);
         foreach (string[] lang in new[] { LocLanguage.ll_german, ll.ll_dutch, ll.ll_chinese, ll.ll_french, ll.ll_italian })
             Assert.Equal(LocLanguage.LLSIZE, lang.Length);
         Assert.Equal(LocLanguage.LLSIZE, LocLanguage.llsrc.Length);
