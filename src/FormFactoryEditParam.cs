@@ -396,9 +396,9 @@ public class FormFactoryEditParam : Form
 		}
 		if (ptype == BlueBlx.ParamType.Iparam)
 		{
-			if (locEditdata.Count > 5 && locEditdata[5].Length > 0)
+			if (textBoxList.Count > 5 && textBoxList[5].Text.Length > 0)
 			{
-				array[5] = locEditdata[5];
+				array[5] = textBoxList[5].Text; // the name as it stands in its box
 			}
 			array[4] = ((uint)new DateTimeOffset(DateTime.UtcNow).ToUnixTimeSeconds()).ToString();
 		}
@@ -413,8 +413,12 @@ public class FormFactoryEditParam : Form
 
 	private void ButtonSaveFile_Click(object? sender, EventArgs e)
 	{
-		// Writes locEditdata as it stands. Text typed since the last rebuild exists only in the
-		// text boxes.
+		// Writes the values as they stand in the text boxes.
+		locEditdata.Clear();
+		foreach (TextBox textBox in textBoxList)
+		{
+			locEditdata.Add(textBox.Text);
+		}
 		if (!BlueBlx.CheckLocEditdata(ref locEditdata, ptype))
 		{
 			return;
