@@ -29,7 +29,7 @@ public class FormFactoryEditParam : Form
 
 	internal const int LineHeight = 16;
 
-	internal const int LineSpaceing = 9;
+	internal const int LineSpacing = 9;
 
 	internal const int HRowSpacing = 2;
 
@@ -49,7 +49,7 @@ public class FormFactoryEditParam : Form
 		"Period_Internet_Alarm_sec[0..Period_Internet_sec]", "UTC_Offset_sec[-43200..43200]", "Flags (B0:Rec B1:Ring) (0: RecOff) B2:Compress", "HK_flags (B0:Bat B1:Temp B2.Hum B3.Perc B4.Baro)", "HK_reload[0..255]", "Net_Mode (0:Off 1:OnOff 2:On_5min 3:Online)", "ErrorPolicy (O:None 1:RetriesForAlarms, 2:RetriesForAll)", "MinTemp_oC[-40..10]", "Config0_U31 (B0:OffPer.Inet:On/Off B1,2:BLE:On/Mo/Li/MoLi B3:nn B4:CE:Off/On B5:Live:Off/On)", "Configuration_Command[$79]"
 	};
 
-	public readonly string[] pkan_beschr = new string[14]
+	public readonly string[] pkan_beschr = new string[]
 	{
 		"*@ChanNo", "Action[0..65535] (B0:Meas B1:Cache B2:Alarms)", "Physkan_no[0..65535]", "Kan_caps_str[$8]", "Src_index[0..255]", "Unit[$8]", "Number format[0..255]", "DB_id[0..2e31]", "Offset[float]", "Multi[float]",
 		"Alarm_hi[float]", "Alarm_lo[float]", "Messbits[0..65535]", "Xbytes[$32]"
@@ -94,11 +94,7 @@ public class FormFactoryEditParam : Form
 		MinimumSize = Size;
 		referenceDatasrc = originaldata;
 		extDatasrc = datasrc;
-		locEditdata = new List<string>();
-		foreach (string datum in datasrc)
-		{
-			locEditdata.Add(datum);
-		}
+		locEditdata = new List<string>(datasrc);
 		ptype = lptype;
 		BuildEditList();
 		Cursor = Cursors.Default;
@@ -108,7 +104,7 @@ public class FormFactoryEditParam : Form
 	{
 		Cursor = Cursors.WaitCursor;
 		panelEditParam.Visible = false;
-		int num = -1;
+		int lastChannel = -1;
 		panelEditParam.SuspendLayout();
 		ResetEditList();
 		panelEditParam.ResumeLayout();
@@ -128,14 +124,14 @@ public class FormFactoryEditParam : Form
 			textBoxAnzChannels.Visible = false;
 			break;
 		}
-		string[]? array = null;
+		string[]? descriptions = null;
 		for (int i = 0; i < locEditdata.Count; i++)
 		{
-			string text = "???";
-			string text2 = locEditdata[i];
-			if (text2.Length > 1 && text2[0] == '@')
+			string info = "???";
+			string line = locEditdata[i];
+			if (line.Length > 1 && line[0] == '@')
 			{
-				if (int.TryParse(text2.Substring(1, text2.Length - 1), out var result))
+				if (int.TryParse(line.Substring(1), out int blockNo))
 				{
 					// Separators go only between blocks, not above the first one.
 					if (i > 0)
@@ -143,43 +139,43 @@ public class FormFactoryEditParam : Form
 						CreateHRow();
 					}
 					yRelIndex = 0;
-					switch (result)
+					switch (blockNo)
 					{
 					default:
 					{
-						array = pkan_beschr;
-						text = "*=== Channel #" + result + " ===";
-						// num only advances on an unbroken run 0,1,2,…. For example, @0,@1,@3
-						// leaves num at 1.
-						if (result == num + 1)
+						descriptions = pkan_beschr;
+						info = "*=== Channel #" + blockNo + " ===";
+						// lastChannel only advances on an unbroken run 0,1,2,…. For example, @0,@1,@3
+						// leaves lastChannel at 1.
+						if (blockNo == lastChannel + 1)
 						{
-							num = result;
+							lastChannel = blockNo;
 						}
 						break;
 					}
 					case 100:
-						array = p100_beschr;
-						text = "*=== System ===";
+						descriptions = p100_beschr;
+						info = "*=== System ===";
 						break;
 					case 200:
-						array = p200_beschr;
-						text = "*=== Sys_Param ===";
+						descriptions = p200_beschr;
+						info = "*=== Sys_Param ===";
 						break;
 					}
 				}
 			}
 			// yRelIndex 0 is the header line itself, so it keeps its header text.
-			if (array != null && yRelIndex > 0 && yRelIndex < array.Length)
+			if (descriptions != null && yRelIndex > 0 && yRelIndex < descriptions.Length)
 			{
-				text = array[yRelIndex];
+				info = descriptions[yRelIndex];
 			}
-			CreateEntry(text, locEditdata[i]);
+			CreateEntry(info, line);
 		}
 		CheckFactoryEditChanges();
-		// For example, maxchan 4 with channels 0..3 gives num 3, which is at least 3, so the
+		// For example, maxchan 4 with channels 0..3 gives lastChannel 3, which is at least 3, so the
 		// button is disabled. While maxchan is still -1, this test is always true. A rebuild
 		// with fewer channels enables it again.
-		buttonAddChannel.Enabled = !(ptype == BlueBlx.ParamType.Iparam && num >= maxchan - 1);
+		buttonAddChannel.Enabled = !(ptype == BlueBlx.ParamType.Iparam && lastChannel >= maxchan - 1);
 		panelEditParam.ResumeLayout();
 		panelEditParam.Visible = true;
 		Cursor = Cursors.Default;
@@ -194,7 +190,7 @@ public class FormFactoryEditParam : Form
 		Label label = new Label();
 		label.Location = new Point(0, yPos);
 		label.Text = "[" + yAbsIndex + "(+" + yRelIndex + ")]";
-		label.Size = new Size(60, 16);
+		label.Size = new Size(IndexWidth, LineHeight);
 		label.TextAlign = ContentAlignment.MiddleRight;
 		TextBox textBox = new TextBox();
 		if (yAbsIndex == 0)
@@ -204,9 +200,9 @@ public class FormFactoryEditParam : Form
 			tbDefaultBackColor = textBox.BackColor;
 		}
 		textBoxList.Add(textBox);
-		textBox.Location = new Point(60, yPos - 1);
+		textBox.Location = new Point(IndexWidth, yPos - 1);
 		textBox.Text = value;
-		textBox.Size = new Size(120, 16);
+		textBox.Size = new Size(TextWidth, LineHeight);
 		// '*' rows are read-only, skipped by tab order and by highlighting, but their text is
 		// still written back on OK.
 		if (info[0] == '*')
@@ -218,16 +214,16 @@ public class FormFactoryEditParam : Form
 			textBox.KeyUp += Edit_KeyPressed;
 			textBox.TabIndex = yAbsIndex + 1;
 		}
-		Label label2 = new Label();
-		label2.Location = new Point(180, yPos);
-		label2.Text = info;
-		label2.Size = new Size(320, 16);
-		label2.AutoSize = true;
-		label2.TextAlign = ContentAlignment.MiddleLeft;
+		Label infoLabel = new Label();
+		infoLabel.Location = new Point(IndexWidth + TextWidth, yPos);
+		infoLabel.Text = info;
+		infoLabel.Size = new Size(InfoWidth, LineHeight);
+		infoLabel.AutoSize = true;
+		infoLabel.TextAlign = ContentAlignment.MiddleLeft;
 		panelEditParam.Controls.Add(label);
-		panelEditParam.Controls.Add(label2);
+		panelEditParam.Controls.Add(infoLabel);
 		panelEditParam.Controls.Add(textBox);
-		yPos += 25;
+		yPos += LineHeight + LineSpacing;
 		yAbsIndex++;
 		yRelIndex++;
 		return textBox;
@@ -253,10 +249,10 @@ public class FormFactoryEditParam : Form
 		Panel panel = new Panel();
 		panel.BackColor = SystemColors.ControlDarkDark;
 		panel.Location = new Point(0, yPos);
-		panel.Size = new Size(500, 2);
+		panel.Size = new Size(IndexWidth + TextWidth + InfoWidth, HRowSpacing);
 		panelEditParam.Controls.Add(panel);
 		yRelIndex = 0;
-		yPos += 4;
+		yPos += 2 * HRowSpacing;
 	}
 
 	/// <summary>
@@ -266,27 +262,27 @@ public class FormFactoryEditParam : Form
 	/// </summary>
 	private int CheckFactoryEditChanges()
 	{
-		int num = 0;
-		int num2 = 0;
+		int changes = 0;
+		int index = 0;
 		foreach (TextBox textBox in textBoxList)
 		{
 			if (textBox.Enabled)
 			{
-				bool flag = false;
-				if (num2 < referenceDatasrc.Count)
+				bool changed = false;
+				if (index < referenceDatasrc.Count)
 				{
-					if (referenceDatasrc[num2] != textBox.Text)
+					if (referenceDatasrc[index] != textBox.Text)
 					{
-						flag = true;
+						changed = true;
 					}
 				}
 				else
 				{
-					flag = true;
+					changed = true;
 				}
-				if (flag)
+				if (changed)
 				{
-					num++;
+					changes++;
 					if (textBox.BackColor != Color.Yellow)
 					{
 						textBox.BackColor = Color.Yellow;
@@ -297,9 +293,9 @@ public class FormFactoryEditParam : Form
 					textBox.BackColor = tbDefaultBackColor;
 				}
 			}
-			num2++;
+			index++;
 		}
-		return num;
+		return changes;
 	}
 
 	private void Edit_KeyPressed(object? sender, KeyEventArgs e)
@@ -314,11 +310,11 @@ public class FormFactoryEditParam : Form
 
 	private void ButtonAddChannel_Click(object? sender, EventArgs e)
 	{
-		int.TryParse(textBoxAnzChannels.Text, out var result);
+		int.TryParse(textBoxAnzChannels.Text, out int count);
 		// A count that is unparsable or below 1 becomes 1.
-		if (result < 1)
+		if (count < 1)
 		{
-			result = 1;
+			count = 1;
 			textBoxAnzChannels.Text = "1";
 		}
 		// The values typed since the last rebuild are taken over first.
@@ -327,7 +323,7 @@ public class FormFactoryEditParam : Form
 		{
 			locEditdata.Add(textBox.Text);
 		}
-		BlueBlx.AddChannels(ref locEditdata, result);
+		BlueBlx.AddChannels(ref locEditdata, count);
 		BuildEditList();
 	}
 
@@ -345,17 +341,14 @@ public class FormFactoryEditParam : Form
 		}
 		// Filled in place so the caller's list instance receives the result.
 		extDatasrc.Clear();
-		foreach (string locEditdatum in locEditdata)
-		{
-			extDatasrc.Add(locEditdatum);
-		}
-		base.DialogResult = DialogResult.OK;
+		extDatasrc.AddRange(locEditdata);
+		DialogResult = DialogResult.OK;
 		Close();
 	}
 
 	private void ButtonCancel_Click(object? sender, EventArgs e)
 	{
-		base.DialogResult = DialogResult.Cancel;
+		DialogResult = DialogResult.Cancel;
 		Close();
 	}
 
@@ -363,20 +356,19 @@ public class FormFactoryEditParam : Form
 	{
 		// The default name is type_deviceTyp_MAC.lxp. For example, deviceTyp 5 and MAC 0x1A give
 		// "iparam_5_000000000000001A.lxp".
-		string text = BlueShellGlobal.BlueBlue.blxId.MAC.ToString("X16");
-		string text2 = ((ptype != BlueBlx.ParamType.Iparam) ? "sys_param" : "iparam");
-		openFileDialogParam.Title = "Import Parameter File '" + text2 + ".lxp'";
-		openFileDialogParam.FileName = "";
+		string mac = BlueShellGlobal.BlueBlue.blxId.MAC.ToString("X16");
+		string fileType = ptype == BlueBlx.ParamType.Iparam ? "iparam" : "sys_param";
+		openFileDialogParam.Title = "Import Parameter File '" + fileType + ".lxp'";
 		int deviceTyp = BlueShellGlobal.BlueBlue.blxId.deviceTyp;
-		openFileDialogParam.FileName = text2 + "_" + deviceTyp + "_" + text + ".lxp";
+		openFileDialogParam.FileName = fileType + "_" + deviceTyp + "_" + mac + ".lxp";
 		if (openFileDialogParam.ShowDialog() != DialogResult.OK)
 		{
 			return;
 		}
-		string[] array;
+		string[] lines;
 		try
 		{
-			array = File.ReadAllLines(openFileDialogParam.FileName);
+			lines = File.ReadAllLines(openFileDialogParam.FileName);
 		}
 		catch (Exception ex)
 		{
@@ -384,12 +376,7 @@ public class FormFactoryEditParam : Form
 			MessageBox.Show("File Read Error:\r\n" + ex.Message, "BlueShell - Error");
 			return;
 		}
-		List<string> list = new List<string>();
-		string[] array2 = array;
-		foreach (string item in array2)
-		{
-			list.Add(item);
-		}
+		List<string> list = new List<string>(lines);
 		if (!BlueBlx.CheckLocEditdata(ref list, ptype))
 		{
 			return;
@@ -398,16 +385,12 @@ public class FormFactoryEditParam : Form
 		{
 			if (textBoxList.Count > 5 && textBoxList[5].Text.Length > 0)
 			{
-				array[5] = textBoxList[5].Text; // the name as it stands in its box
+				lines[5] = textBoxList[5].Text; // the name as it stands in its box
 			}
-			array[4] = ((uint)new DateTimeOffset(DateTime.UtcNow).ToUnixTimeSeconds()).ToString();
+			lines[4] = ((uint)new DateTimeOffset(DateTime.UtcNow).ToUnixTimeSeconds()).ToString();
 		}
 		locEditdata.Clear();
-		string[] array3 = array;
-		foreach (string item2 in array3)
-		{
-			locEditdata.Add(item2);
-		}
+		locEditdata.AddRange(lines);
 		BuildEditList();
 	}
 
@@ -423,12 +406,12 @@ public class FormFactoryEditParam : Form
 		{
 			return;
 		}
-		string text = BlueShellGlobal.BlueBlue.blxId.MAC.ToString("X16");
-		string text2 = ((ptype != BlueBlx.ParamType.Iparam) ? "sys_param" : "iparam");
+		string mac = BlueShellGlobal.BlueBlue.blxId.MAC.ToString("X16");
+		string fileType = ptype == BlueBlx.ParamType.Iparam ? "iparam" : "sys_param";
 		int deviceTyp = BlueShellGlobal.BlueBlue.blxId.deviceTyp;
-		text2 = text2 + "_" + deviceTyp + "_" + text + ".lxp";
-		saveFileDialogParam.Title = "Export Parameter File '" + text2 + "'";
-		saveFileDialogParam.FileName = text2;
+		string fileName = fileType + "_" + deviceTyp + "_" + mac + ".lxp";
+		saveFileDialogParam.Title = "Export Parameter File '" + fileName + "'";
+		saveFileDialogParam.FileName = fileName;
 		if (saveFileDialogParam.ShowDialog() != DialogResult.OK)
 		{
 			return;
@@ -524,23 +507,23 @@ public class FormFactoryEditParam : Form
 		buttonSaveFile.Click += ButtonSaveFile_Click;
 		openFileDialogParam.Filter = "Parameter|*.lxp";
 		saveFileDialogParam.Filter = "Parameter|*.lxp";
-		base.AutoScaleDimensions = new System.Drawing.SizeF(7f, 15f);
-		base.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-		base.ClientSize = new System.Drawing.Size(575, 307);
-		base.Controls.Add(buttonSaveFile);
-		base.Controls.Add(buttonLoadFile);
-		base.Controls.Add(textBoxAnzChannels);
-		base.Controls.Add(buttonAddChannel);
-		base.Controls.Add(panelEditParam);
-		base.Controls.Add(buttonCancel);
-		base.Controls.Add(buttonOK);
+		AutoScaleDimensions = new System.Drawing.SizeF(7f, 15f);
+		AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+		ClientSize = new System.Drawing.Size(575, 307);
+		Controls.Add(buttonSaveFile);
+		Controls.Add(buttonLoadFile);
+		Controls.Add(textBoxAnzChannels);
+		Controls.Add(buttonAddChannel);
+		Controls.Add(panelEditParam);
+		Controls.Add(buttonCancel);
+		Controls.Add(buttonOK);
 		DoubleBuffered = true;
-		base.Icon = (System.Drawing.Icon)resources.GetObject("$this.Icon");
-		base.MinimizeBox = false;
+		Icon = (System.Drawing.Icon)resources.GetObject("$this.Icon");
+		MinimizeBox = false;
 		MinimumSize = new System.Drawing.Size(200, 150);
-		base.Name = "FormFactoryEditParam";
-		base.SizeGripStyle = System.Windows.Forms.SizeGripStyle.Show;
-		base.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+		Name = "FormFactoryEditParam";
+		SizeGripStyle = System.Windows.Forms.SizeGripStyle.Show;
+		StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
 		Text = ":FactoryEditParam";
 		ResumeLayout(false);
 		PerformLayout();

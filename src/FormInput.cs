@@ -39,20 +39,20 @@ public class FormInput : Form
 	private void ButtonOk_Click(object? sender, EventArgs e)
 	{
 		userInput = textBoxInput.Text;
-		base.DialogResult = DialogResult.OK;
+		DialogResult = DialogResult.OK;
 		Close();
 	}
 
 	private void ButtonCancel_Click(object? sender, EventArgs e)
 	{
-		base.DialogResult = DialogResult.Cancel;
+		DialogResult = DialogResult.Cancel;
 		Close();
 	}
 
 	private void TextBoxInput_KeyPress(object? sender, KeyPressEventArgs e)
 	{
 		// Enter acts as OK. Handled keeps the key from reaching the text box.
-		if ((e.KeyChar == '\n' || e.KeyChar == '\r') ? true : false)
+		if (e.KeyChar == '\n' || e.KeyChar == '\r')
 		{
 			ButtonOk_Click(null, null);
 			e.Handled = true;
@@ -102,19 +102,19 @@ public class FormInput : Form
 		textBoxInput.Size = new System.Drawing.Size(267, 23);
 		textBoxInput.TabIndex = 3;
 		textBoxInput.KeyPress += TextBoxInput_KeyPress;
-		base.AutoScaleDimensions = new System.Drawing.SizeF(7f, 15f);
-		base.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-		base.ClientSize = new System.Drawing.Size(301, 142);
-		base.Controls.Add(textBoxInput);
-		base.Controls.Add(labelQuestion);
-		base.Controls.Add(buttonCancel);
-		base.Controls.Add(buttonOk);
-		base.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
-		base.Icon = (System.Drawing.Icon)resources.GetObject("$this.Icon");
-		base.MaximizeBox = false;
-		base.MinimizeBox = false;
-		base.Name = "FormPinInput";
-		base.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+		AutoScaleDimensions = new System.Drawing.SizeF(7f, 15f);
+		AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+		ClientSize = new System.Drawing.Size(301, 142);
+		Controls.Add(textBoxInput);
+		Controls.Add(labelQuestion);
+		Controls.Add(buttonCancel);
+		Controls.Add(buttonOk);
+		FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
+		Icon = (System.Drawing.Icon)resources.GetObject("$this.Icon");
+		MaximizeBox = false;
+		MinimizeBox = false;
+		Name = "FormPinInput";
+		StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
 		Text = ":FormInput";
 		ResumeLayout(false);
 		PerformLayout();

@@ -88,31 +88,31 @@ public partial class FormSetup : Form
 	/// </summary>
 	private void FillLanguages()
 	{
-		string text = BlueShellGlobal.BlueGlobals["Language"];
-		var flag = false;
+		string currentLanguage = BlueShellGlobal.BlueGlobals["Language"];
+		var found = false;
 		comboBoxLanguage.Items.Clear();
 		try
 		{
 			foreach (string languageName in ll.LanguageList)
 			{
 				comboBoxLanguage.Items.Add(languageName);
-				if (languageName == text)
+				if (languageName == currentLanguage)
 				{
-					flag = true;
+					found = true;
 				}
 			}
-			if (!flag)
+			if (!found)
 			{
 				comboBoxLanguage.SelectedItem = "English";
 			}
 			else
 			{
-				comboBoxLanguage.SelectedItem = text;
+				comboBoxLanguage.SelectedItem = currentLanguage;
 			}
 		}
 		catch
 		{
-			if (!flag)
+			if (!found)
 			{
 				comboBoxLanguage.SelectedItem = "English";
 			}
@@ -121,30 +121,30 @@ public partial class FormSetup : Form
 
 	/// <summary>
 	/// OK applies the CSV flags, data path and session log at once and only marks the ini for
-	/// writing. Service mode, decimal point, font and language are collected in text and need a
-	/// restart.
+	/// writing. Service mode, decimal point, font and language are collected in restartReasons and
+	/// need a restart.
 	/// </summary>
 	private void ButtonClose_Click(object sender, EventArgs e)
 	{
-		string text = "";
-		string b = BlueShellGlobal.BlueGlobals["AutoExportCSV"];
-		string text2 = (checkBoxExportCSV.Checked ? "1" : "0");
-		BlueShellGlobal.BlueGlobals["AutoExportCSV"] = text2;
-		if (b != text2)
+		string restartReasons = "";
+		string oldAutoExportCSV = BlueShellGlobal.BlueGlobals["AutoExportCSV"];
+		string newValue = checkBoxExportCSV.Checked ? "1" : "0";
+		BlueShellGlobal.BlueGlobals["AutoExportCSV"] = newValue;
+		if (oldAutoExportCSV != newValue)
 		{
 			BlueShellGlobal.doWriteInifile = true;
 		}
-		string b2 = BlueShellGlobal.BlueGlobals["DetailedCSV"];
-		text2 = (checkBoxDetailedCSV.Checked ? "1" : "0");
-		BlueShellGlobal.BlueGlobals["DetailedCSV"] = text2;
-		if (b2 != text2)
+		string oldDetailedCSV = BlueShellGlobal.BlueGlobals["DetailedCSV"];
+		newValue = checkBoxDetailedCSV.Checked ? "1" : "0";
+		BlueShellGlobal.BlueGlobals["DetailedCSV"] = newValue;
+		if (oldDetailedCSV != newValue)
 		{
 			BlueShellGlobal.doWriteInifile = true;
 		}
-		string b3 = BlueShellGlobal.BlueGlobals["UseUTCTime"];
-		text2 = (checkBoxForceUTCTime.Checked ? "1" : "0");
-		BlueShellGlobal.BlueGlobals["UseUTCTime"] = text2;
-		if (b3 != text2)
+		string oldUseUTCTime = BlueShellGlobal.BlueGlobals["UseUTCTime"];
+		newValue = checkBoxForceUTCTime.Checked ? "1" : "0";
+		BlueShellGlobal.BlueGlobals["UseUTCTime"] = newValue;
+		if (oldUseUTCTime != newValue)
 		{
 			BlueShellGlobal.doWriteInifile = true;
 		}
@@ -154,48 +154,48 @@ public partial class FormSetup : Form
 			BlueShellGlobal.MainForm.AsyncMemoWriteLine(ll["New Data Path"] + ": 'file:" + textBoxDataPath.Text + "'");
 			BlueShellGlobal.doWriteInifile = true;
 		}
-		string b4 = BlueShellGlobal.BlueGlobals["WriteLog"];
+		string oldWriteLog = BlueShellGlobal.BlueGlobals["WriteLog"];
 		BlueShellGlobal.writeLog = checkBoxWriteLog.Checked;
-		BlueShellGlobal.BlueGlobals["WriteLog"] = (checkBoxWriteLog.Checked ? "1" : "0");
-		if (b4 != BlueShellGlobal.BlueGlobals["WriteLog"])
+		BlueShellGlobal.BlueGlobals["WriteLog"] = checkBoxWriteLog.Checked ? "1" : "0";
+		if (oldWriteLog != BlueShellGlobal.BlueGlobals["WriteLog"])
 		{
 			BlueShellGlobal.doWriteInifile = true;
 			BlueShellGlobal.SessionLogLine(">> WriteLog = '" + BlueShellGlobal.BlueGlobals["WriteLog"] + "'");
 		}
-		string text3 = BlueShellGlobal.BlueGlobals["ServiceMode"];
-		string text4 = (checkBoxServiceMode.Checked ? "1" : "0");
-		if (text3 != text4)
+		string oldServiceMode = BlueShellGlobal.BlueGlobals["ServiceMode"];
+		string newServiceMode = checkBoxServiceMode.Checked ? "1" : "0";
+		if (oldServiceMode != newServiceMode)
 		{
-			text += "- Service Mode changed\r\n";
-			BlueShellGlobal.BlueGlobals["ServiceMode"] = text4;
+			restartReasons += "- Service Mode changed\r\n";
+			BlueShellGlobal.BlueGlobals["ServiceMode"] = newServiceMode;
 		}
-		string text5 = BlueShellGlobal.BlueGlobals["DecimalPoint"];
-		string text6 = (checkBoxDecPoint.Checked ? "1" : "0");
-		if (text5 != text6)
+		string oldDecimalPoint = BlueShellGlobal.BlueGlobals["DecimalPoint"];
+		string newDecimalPoint = checkBoxDecPoint.Checked ? "1" : "0";
+		if (oldDecimalPoint != newDecimalPoint)
 		{
-			text += "- Use of Decimal Point changed\r\n";
-			BlueShellGlobal.BlueGlobals["DecimalPoint"] = text6;
+			restartReasons += "- Use of Decimal Point changed\r\n";
+			BlueShellGlobal.BlueGlobals["DecimalPoint"] = newDecimalPoint;
 		}
-		string text7 = BlueShellGlobal.BlueGlobals["Font"];
-		string text8 = textBoxDefaultFontNameAndSize.Text;
-		if (text7 != text8)
+		string oldFont = BlueShellGlobal.BlueGlobals["Font"];
+		string newFont = textBoxDefaultFontNameAndSize.Text;
+		if (oldFont != newFont)
 		{
-			text += "- Default Font changed\r\n";
-			BlueShellGlobal.BlueGlobals["Font"] = text8;
+			restartReasons += "- Default Font changed\r\n";
+			BlueShellGlobal.BlueGlobals["Font"] = newFont;
 		}
 		// With no selection, the language counts as "English".
-		string text9 = comboBoxLanguage.SelectedItem?.ToString() ?? "English";
-		if (text9 != oldCurrentLang)
+		string newLanguage = comboBoxLanguage.SelectedItem?.ToString() ?? "English";
+		if (newLanguage != oldCurrentLang)
 		{
-			text = text + "- New Language: '" + text9 + "'\r\n";
-			BlueShellGlobal.BlueGlobals["Language"] = text9;
+			restartReasons += "- New Language: '" + newLanguage + "'\r\n";
+			BlueShellGlobal.BlueGlobals["Language"] = newLanguage;
 		}
 		// Any collected change shows the message, closes the main form and restarts. Close below
 		// still runs afterwards.
-		if (text.Length > 0)
+		if (restartReasons.Length > 0)
 		{
 			NormeVik.PlayExclamation();
-			MessageBox.Show("Setup:\r\n" + text + "OK to Restart Software", "BlueShell - Setup", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+			MessageBox.Show("Setup:\r\n" + restartReasons + "OK to Restart Software", "BlueShell - Setup", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 			BlueShellGlobal.doWriteInifile = true;
 			// The main form is disabled while this dialog is open (and then ignores Close under Mono):
 			// it is closed, and the program restarted, once the dialog is gone.
@@ -254,27 +254,25 @@ public partial class FormSetup : Form
 	/// </summary>
 	private void ButtonSelFont_Click(object sender, EventArgs e)
 	{
-		string text = textBoxDefaultFontNameAndSize.Text;
-		int num = text.LastIndexOf(' ');
+		string fontNameAndSize = textBoxDefaultFontNameAndSize.Text;
+		int lastSpace = fontNameAndSize.LastIndexOf(' ');
 		// "(Default)" has no space, so the dialog opens without a preset font.
-		if (num > 0)
+		if (lastSpace > 0)
 		{
-			var fontName = text[..num];
-            var floatValue2 = text[(num + 1)..];
+			var fontName = fontNameAndSize[..lastSpace];
 			// A size that does not parse gives 0 and is raised to the minimum of 6.
-			int.TryParse(floatValue2, out var result);
-			if (result < 6)
+			int.TryParse(fontNameAndSize[(lastSpace + 1)..], out int size);
+			if (size < 6)
 			{
-				result = 6;
+				size = 6;
 			}
-			fontDialogAppFont.Font = new Font(new FontFamily(fontName), result);
+			fontDialogAppFont.Font = new Font(new FontFamily(fontName), size);
 		}
 		if (fontDialogAppFont.ShowDialog() == DialogResult.OK)
 		{
 			Font font = fontDialogAppFont.Font;
 			// The size is rounded to whole points, so 8.25 becomes 8 and 9.5 becomes 10.
-			var text2 = font.Name + " " + (int)(font.Size + 0.5);
-			textBoxDefaultFontNameAndSize.Text = text2;
+			textBoxDefaultFontNameAndSize.Text = font.Name + " " + (int)(font.Size + 0.5);
 		}
 	}
 

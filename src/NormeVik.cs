@@ -1,7 +1,3 @@
-using System.Media;
-using System.IO;
-using System.Drawing;
-
 using System;
 using System.Media;
 using System.IO;
@@ -68,20 +64,20 @@ namespace BlueShell
             }
 
             // Rewind the stream so the player reads from the RIFF header.
-            ms.Seek(0, System.IO.SeekOrigin.Begin);
-            System.Media.SoundPlayer snd = new System.Media.SoundPlayer(ms);
+            ms.Seek(0, SeekOrigin.Begin);
+            SoundPlayer snd = new SoundPlayer(ms);
             snd.Load(); // read the stream now, it is closed below while the sound plays
             snd.Play();
             bwr.Close();
             ms.Close();
         }
 
-        public static void PlayAsterisk() => System.Media.SystemSounds.Asterisk.Play();
-        public static void PlayExclamation() => System.Media.SystemSounds.Exclamation.Play();
+        public static void PlayAsterisk() => SystemSounds.Asterisk.Play();
+        public static void PlayExclamation() => SystemSounds.Exclamation.Play();
         /// <summary>
         /// Hand is the system error sound.
         /// </summary>
-        public static void PlayError() => System.Media.SystemSounds.Hand.Play();
+        public static void PlayError() => SystemSounds.Hand.Play();
 
     }
 }
