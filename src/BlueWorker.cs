@@ -81,7 +81,7 @@ namespace BlueShell
             internal int busyForSec = 0;            // if Busy: Busy-Time for next x sec
 
             internal Stopwatch bleStopwatch = new Stopwatch();
-            internal int bleCurrentDeviceSpeed = 50;
+            internal int bleCurrentDeviceSpeed = BLE_SPEED_FASTSLOW;
             internal int bleSetSpeedResultCode = -10036;
             internal int bleEndResultCode = -10036;
             internal List<string> measures = new List<string>();  // Results of measure
@@ -443,10 +443,10 @@ namespace BlueShell
 
         private static uint ChallengeResponseCalc(uint devicePin, string challengeString)
         {
-            byte[] key = new byte[BB_BLE_CMD];
+            byte[] key = new byte[16];
             Array.Copy(System.Text.Encoding.ASCII.GetBytes(devicePin.ToString("X8")), key, 8);
 
-            byte[] src = new byte[BB_BLE_CMD];
+            byte[] src = new byte[16];
             var bytes = System.Text.Encoding.ASCII.GetBytes(challengeString);
             Array.Copy(bytes, src, bytes.Length);
 
@@ -454,7 +454,7 @@ namespace BlueShell
             objAes.Key = key;
             objAes.Mode = System.Security.Cryptography.CipherMode.ECB;
             objAes.BlockSize = 128;
-            objAes.IV = new byte[BB_BLE_CMD];  // Strange, but 32-Tee: Must be all Zero! 
+            objAes.IV = new byte[16];  // Strange, but 32-Tee: Must be all Zero! 
 
             using (var memoryStream = new MemoryStream())
             {
@@ -2227,9 +2227,9 @@ namespace BlueShell
             // ** Get Maximum Available
             if((mem.mode & 2) == 2) // Block mode
             {
-                if (blxId.sysparam.Count > 0x11)
+                if (blxId.sysparam.Count > 17)
                 {
-                    if(int.TryParse(blxId.sysparam[0x11], out int res))
+                    if(int.TryParse(blxId.sysparam[17], out int res))
                     {
                         mem.maximalMem = res * 2;
                     }

@@ -290,7 +290,7 @@ namespace BlueShell {
       Controls.Add(labelCmd);
       Controls.Add(textBoxCommand);
       Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
-      MinimumSize = new System.Drawing.Size(MAXLINES, 180);
+      MinimumSize = new System.Drawing.Size(250, 180);
       Name = "FormBleTerminal";
       SizeGripStyle = SizeGripStyle.Show;
       Text = ":Terminal";

@@ -213,7 +213,7 @@ namespace BlueShell
                 if (rssi > -30) rssi = -30;
                 // Worked number: rssi -70 gives 2^((100 - 70) / 12) * 100, about 566. Rssi is
                 // clamped to -30 first, so the exponent never goes above 70 / 12.
-                double f = Math.Pow(2, (MAXLINES + rssi) / 12.0) * 100.0;
+                double f = Math.Pow(2, (100 + rssi) / 12.0) * 100.0;
                 if (f > 8000.0) f = 8000.0;
                 NormeVik.PlayJoBeep((int)f, 4000, 8000); // Higher beep at stronger signal.
             }
@@ -1450,7 +1450,7 @@ namespace BlueShell
 
             dw = Width - form_w;
             bool iv = false;
-            int rdw = MAXLINES;
+            int rdw = 100;
             int sdw = 300;
             // Ignored until the first activation, so layout during construction does not trigger
             // it.
