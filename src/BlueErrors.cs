@@ -761,12 +761,11 @@ namespace BlueShell
                 return ll["Device File System"] + "(" + err.ToString() + ")";
 
 
-            int x = err;
             // This range includes -100..-199, but those codes were already handled above. Larger
             // negatives such as -10059 fall through to the generic unknown error.
-            if (x <= -1 && x >= -9999)
+            if (err <= -1 && err >= -9999)
             {
-                return ll["Unknown Error from Device"] + "(" + x.ToString() + ")";
+                return ll["Unknown Error from Device"] + "(" + err.ToString() + ")";
             }
 
 

@@ -39,7 +39,7 @@ namespace BlueShell
                         // point floor below.
                         _ = int.TryParse(bf[(fp + 1)..], out int fs);
                         if (fs < 6) fs = 6;
-                        Application.SetDefaultFont(new Font(new FontFamily(fn), (float)fs));
+                        Application.SetDefaultFont(new Font(new FontFamily(fn), fs));
                     }
                 }
                 catch { }

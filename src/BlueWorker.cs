@@ -296,7 +296,7 @@ namespace BlueShell
                         if (BleNamesBackup.Count > 10000) BleNamesBackup.Clear();
                         BleNamesBackup.Add(args.BluetoothAddress, advertisement.LocalName);
                     }
-                    BleDevices.Add(new BleDevice(args.BluetoothAddress, (int)args.RawSignalStrengthInDBm, islinex, advertisement.LocalName));
+                    BleDevices.Add(new BleDevice(args.BluetoothAddress, args.RawSignalStrengthInDBm, islinex, advertisement.LocalName));
                 }
                 else
                 {
@@ -305,11 +305,11 @@ namespace BlueShell
                         if (advertisement.LocalName.Length == 0 && BleNamesBackup.ContainsKey(args.BluetoothAddress))
                         {
                             string aktname = BleNamesBackup[args.BluetoothAddress];
-                            BleDevices.Add(new BleDevice(args.BluetoothAddress, (int)args.RawSignalStrengthInDBm, islinex, aktname));
+                            BleDevices.Add(new BleDevice(args.BluetoothAddress, args.RawSignalStrengthInDBm, islinex, aktname));
                         }
                         else
                         {
-                            BleDevices.Add(new BleDevice(args.BluetoothAddress, (int)args.RawSignalStrengthInDBm, islinex));
+                            BleDevices.Add(new BleDevice(args.BluetoothAddress, args.RawSignalStrengthInDBm, islinex));
                         }
                     }
                 }

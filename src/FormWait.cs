@@ -96,7 +96,7 @@ public partial class FormWait : Form
                 string wstr = wd.ToString("F2") + "%";
                 double wlen = BlueShellGlobal.BlueBlue.blxTemp.transferMaxLen;
                 if (wlen > 0)   // blx data to tansfer
-                    wstr += " / " + ((double)(wlen / 1024)).ToString("F3") + " kB";
+                    wstr += " / " + (wlen / 1024).ToString("F3") + " kB";
                 labelWaitInfo.Text = wstr;
             }
         }

@@ -118,7 +118,7 @@ public partial class FormZweipunkt : Form
             if (!double.TryParse(textBoxMeasureX2.Text.Replace(".", BlueShellGlobal.floatTrenner),
                 out double dx2))
                 throw new Exception("X2");
-            double x2_ = (dx2 + offsetOrig) / multiOrig;
+            double x2 = (dx2 + offsetOrig) / multiOrig;
 
             if (!double.TryParse(textBoxY1.Text.Replace(".", BlueShellGlobal.floatTrenner),
                 out double dy1))
@@ -133,7 +133,7 @@ public partial class FormZweipunkt : Form
             if (Math.Abs(dy2 - y1) < MLIMIT)
                 throw new Exception("Y " + ll["Delta too small"]);
 
-            dx = x2_ - x1;
+            dx = x2 - x1;
             if (Math.Abs(dx) < MLIMIT)
                 throw new Exception("X " + ll["Delta too small"]);
 
