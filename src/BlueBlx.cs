@@ -185,7 +185,7 @@ namespace BlueShell
                 if (iparam.Count == 0)
                     return 399;
 
-                if(iparam.Count<19)
+                if(iparam.Count<offKan0)
                     return 300;
 
                 if (iparam[0] != "@100")
@@ -258,13 +258,13 @@ namespace BlueShell
                 // iparam[19] is the optional config line only when "@0" appears after it. With
                 // "@0" at index 19, the line is missing and is not checked.
                 int indeg = BlxFindIparamIdx(ref iparam, 0);
-                if (indeg > 19)
+                if (indeg > offKan0)
                 {
                     if (iparam[19].Length > 79)                // Internet Config
                         return 320;
                 }
                 // With no "@0" found, indeg is -1, which also lands here as 600.
-                if (indeg < 19)
+                if (indeg < offKan0)
                 {
                     return 600;
                 }
