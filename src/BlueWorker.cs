@@ -255,7 +255,6 @@ namespace BlueShell
                 {
                     BleDevices[i].TimeStampCnt = 0;
                     BleDevices[i].Rssi = args.RawSignalStrengthInDBm;
-                    BleDevices[i].Rssi = args.RawSignalStrengthInDBm;
                     if (advertisement.LocalName.Length > 0)
                     {
                         if (BleDevices[i].DeviceName != advertisement.LocalName)
@@ -492,9 +491,9 @@ namespace BlueShell
                             int ix = replystr.LastIndexOf(':');
                             if (ix >= 5)
                             {
-                                if (int.TryParse(replystr[(ix + 1)..], out int num))
+                                if (int.TryParse(replystr[(ix + 1)..], out int errorCode))
                                 {
-                                    blxTemp.bleEndResultCode = num;
+                                    blxTemp.bleEndResultCode = errorCode;
                                     // normal end
                                 }
                                 else
@@ -581,8 +580,7 @@ namespace BlueShell
 
                         case 'C': // Speed setting: '~C<bleconncfg.SlowSpeedSetVal> <Resultcode>'
                             blxTemp.bleCurrentDeviceSpeed = int.Parse(words[0][2..]);
-                            int result = int.Parse(words[1]);
-                            blxTemp.bleSetSpeedResultCode = result;
+                            blxTemp.bleSetSpeedResultCode = int.Parse(words[1]);
                             markOutput = true; // Show always
                             break;
 
@@ -669,11 +667,11 @@ namespace BlueShell
                             break;
 
                         case 'e': // Tell the client to wait min. x msec (show!)
-                            int num = int.Parse(words[1]);
-                            if (num > 500) WorkerTimeleft = num + 500;
-                            if (num > 0)
+                            int waitMs = int.Parse(words[1]);
+                            if (waitMs > 500) WorkerTimeleft = waitMs + 500;
+                            if (waitMs > 0)
                             {
-                                BleTerminal("Measure (Wait " + num.ToString() + " msec)");
+                                BleTerminal("Measure (Wait " + waitMs.ToString() + " msec)");
                             }
                             else
                             {
