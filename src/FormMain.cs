@@ -546,9 +546,8 @@ namespace BlueShell
             if (timerTicks == 1)
             {
                 WindowState = FormWindowState.Normal; // load
-                FormMain form = this;
-                form.BringToFront();
-                form.Focus();
+                BringToFront();
+                Focus();
             }
 
             // New Info Dialog (Update Info)
