@@ -145,8 +145,8 @@ public class FormFactoryEditParam : Form
 					{
 						descriptions = pkan_beschr;
 						info = "*=== Channel #" + blockNo + " ===";
-						// lastChannel only advances on an unbroken run 0,1,2,…. For example, @0,@1,@3
-						// leaves lastChannel at 1.
+						// lastChannel only advances on an unbroken run 0,1,2,…. For example,
+						// @0,@1,@3 leaves lastChannel at 1.
 						if (blockNo == lastChannel + 1)
 						{
 							lastChannel = blockNo;
@@ -172,8 +172,8 @@ public class FormFactoryEditParam : Form
 			CreateEntry(info, line);
 		}
 		CheckFactoryEditChanges();
-		// For example, maxchan 4 with channels 0..3 gives lastChannel 3, which is at least 3, so the
-		// button is disabled. While maxchan is still -1, this test is always true. A rebuild
+		// For example, maxchan 4 with channels 0..3 gives lastChannel 3, which is at least 3, so
+		// the button is disabled. While maxchan is still -1, this test is always true. A rebuild
 		// with fewer channels enables it again.
 		buttonAddChannel.Enabled = !(ptype == BlueBlx.ParamType.Iparam && lastChannel >= maxchan - 1);
 		panelEditParam.ResumeLayout();
@@ -308,6 +308,18 @@ public class FormFactoryEditParam : Form
 		}
 	}
 
+	/// <summary>
+	/// Replaces locEditdata with the values as they stand in the text boxes.
+	/// </summary>
+	private void TakeTextBoxValues()
+	{
+		locEditdata.Clear();
+		foreach (TextBox textBox in textBoxList)
+		{
+			locEditdata.Add(textBox.Text);
+		}
+	}
+
 	private void ButtonAddChannel_Click(object? sender, EventArgs e)
 	{
 		int.TryParse(textBoxAnzChannels.Text, out int count);
@@ -318,22 +330,14 @@ public class FormFactoryEditParam : Form
 			textBoxAnzChannels.Text = "1";
 		}
 		// The values typed since the last rebuild are taken over first.
-		locEditdata.Clear();
-		foreach (TextBox textBox in textBoxList)
-		{
-			locEditdata.Add(textBox.Text);
-		}
+		TakeTextBoxValues();
 		BlueBlx.AddChannels(ref locEditdata, count);
 		BuildEditList();
 	}
 
 	private void ButtonOK_Click(object? sender, EventArgs e)
 	{
-		locEditdata.Clear();
-		foreach (TextBox textBox in textBoxList)
-		{
-			locEditdata.Add(textBox.Text);
-		}
+		TakeTextBoxValues();
 		// If validation fails, the dialog stays open and extDatasrc is not touched.
 		if (!BlueBlx.CheckLocEditdata(ref locEditdata, ptype))
 		{
@@ -397,11 +401,7 @@ public class FormFactoryEditParam : Form
 	private void ButtonSaveFile_Click(object? sender, EventArgs e)
 	{
 		// Writes the values as they stand in the text boxes.
-		locEditdata.Clear();
-		foreach (TextBox textBox in textBoxList)
-		{
-			locEditdata.Add(textBox.Text);
-		}
+		TakeTextBoxValues();
 		if (!BlueBlx.CheckLocEditdata(ref locEditdata, ptype))
 		{
 			return;
